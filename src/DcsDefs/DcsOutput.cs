@@ -1,0 +1,6 @@
+namespace AaoDcsBridge.DcsDefs
+{
+    class DcsOutput
+    {
+    }
+}
