@@ -1,7 +1,10 @@
+using System;
+using System.IO;
+
 namespace AaoDcsBridge
 {
     /// <summary>
-    /// Holds the network endpoints for the simulator feed.
+    /// Holds the DCS-BIOS json folder and the network endpoints for the simulator feed.
     /// </summary>
     public class Parameters
     {
@@ -14,6 +17,7 @@ namespace AaoDcsBridge
         public Parameters() 
         {
             // Default receive address is a multicast group; default send target is the local host.
+            dcsDocPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Saved Games", "DCS", "Scripts", "DCS-BIOS", "doc", "json");
             dcsReceiveIp = "239.255.50.10";
             dcsReceivePort = 5010;
             dcsSendIp = "127.0.0.1";
