@@ -1,4 +1,3 @@
-using AaoDcsBridge.WebGui;
 using System.Collections.Generic;
 
 namespace AaoDcsBridge.DcsDefs {
