@@ -113,6 +113,7 @@ namespace AaoDcsBridge
             }
 
             // Close needs the counter above 10; every pipe read resets it to 0.
+            shutdownCounter++;
             if (shutdownCounter> 10)
             {
                 shutdownTimer.Stop();
@@ -467,6 +468,7 @@ namespace AaoDcsBridge
         {
             if (currentAircraft!=null)
             {
+                currentConfig = null;
                 // With duplicate names, the last matching configuration wins.
                 foreach (AircraftConfiguration cfg in profile.configDb.configs)
                 {
@@ -474,8 +476,7 @@ namespace AaoDcsBridge
                         currentConfig = cfg;
                 }
 
-                // Only replaced when null, so after an aircraft change with no saved config, the
-                // previous aircraft's config stays current.
+                // An aircraft with no saved config gets a new one of its own.
                 if (currentConfig == null)
                 {
                     currentConfig = new AircraftConfiguration()
