@@ -112,7 +112,7 @@ namespace AaoDcsBridge
                 }
             }
 
-            // Close needs the counter above 10; every pipe read resets it to 0.
+            // Close needs the counter above 10; every pipe read with data resets it to 0.
             shutdownCounter++;
             if (shutdownCounter> 10)
             {
@@ -327,12 +327,14 @@ namespace AaoDcsBridge
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread; the next read is always re-armed at the end, even after a
-        /// parse error.
+        /// Runs on a thread-pool thread; the next read is re-armed at the end, even after a parse
+        /// error, but not after a read of zero bytes, which means the add-on closed its end.
         /// </summary>
         private void OnDataReceived(IAsyncResult ar)
         {
             int read = readPipe.EndRead(ar);
+            if (read == 0)
+                return;
             string s = Encoding.UTF8.GetString(inBuffer, 0, read);
 
             try
