@@ -7,6 +7,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO.Pipes;
 using System.Linq;
 using System.Text;
@@ -356,7 +357,7 @@ namespace AaoDcsBridge
                             if (cmdp!= null && cmdp.Length>2)
                             {
                                 string[] cmdf = cmdp.Split(new char[] { ';' });
-                                string sendCommand = cmdf[0].Substring(2, cmdf[0].Length - 2) + " " + Convert.ToInt16((double.Parse(cmdf[1])));
+                                string sendCommand = cmdf[0].Substring(2, cmdf[0].Length - 2) + " " + Convert.ToInt16((double.Parse(cmdf[1], CultureInfo.InvariantCulture)));
 
                                 profile.logIt("Sending " + sendCommand);
                                 if (myClient != null)
