@@ -27,6 +27,7 @@ namespace AaoDcsBridge.DcsDefs
         public VariableTree(string acName)
         {
             InitializeComponent();
+            this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             this.Loaded += VariableTree_Loaded;
             this.Closing += VariableTree_Closing;
             filter = null;
@@ -40,7 +41,6 @@ namespace AaoDcsBridge.DcsDefs
 
         private void VariableTree_Loaded(object sender, RoutedEventArgs e)
         {
-            this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             tbFilter.Focus();
         }
 

@@ -21,6 +21,7 @@ namespace AaoDcsBridge.DcsDefs
 		public EventTree(String acName)
 		{
 			InitializeComponent();
+			WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
 			Loaded += EventTree_Loaded;
 			Closing += EventTree_Closing;
@@ -38,7 +39,6 @@ namespace AaoDcsBridge.DcsDefs
 
 		private void EventTree_Loaded(object sender, RoutedEventArgs e)
 		{
-			WindowStartupLocation = WindowStartupLocation.CenterOwner;
 			tbFilter.Focus();
 		}
 
