@@ -15,6 +15,7 @@ namespace AaoDcsBridge.Network
 		private readonly Definitions profile = Definitions.Instance;
 
 		private UdpClient sendClient;
+		private UdpClient rcvClient;
 		private bool StopListening = false;
 
 		/// <summary>
@@ -22,13 +23,18 @@ namespace AaoDcsBridge.Network
 		/// </summary>
 		public void Close()
 		{
-			// Set before closing the sender so the next receive callback returns at once. It then
+			// Set before closing the sockets so the next receive callback returns at once. It then
 			// does not re-arm, which ends the receive loop.
 			StopListening = true;
 
 			try
 			{
 				sendClient.Close();
+			}
+			catch { }
+			try
+			{
+				rcvClient.Close();
 			}
 			catch { }
 		}
@@ -40,7 +46,7 @@ namespace AaoDcsBridge.Network
 		{
 			// Address reuse must be set before Bind so that other listeners can share the same
 			// port. The multicast group can only be joined after the socket is bound.
-			UdpClient rcvClient = new UdpClient();
+			rcvClient = new UdpClient();
 			rcvClient.ExclusiveAddressUse = false;
 			IPEndPoint localEp = new IPEndPoint(IPAddress.Any, profile.DcsReceivePort);
 			rcvClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
