@@ -32,21 +32,26 @@ namespace AaoDcsBridge.Settings
         }
 
         /// <summary>
-        /// Fields are copied in order, and a port that fails int.Parse stops the copy there. Fields
-        /// assigned before it keep their new values and the window stays open.
+        /// Both ports are parsed before any field is copied, so a port that fails int.Parse changes
+        /// nothing; the user is told and the window stays open.
         /// </summary>
         private void bSave_Click(object sender, RoutedEventArgs e)
         {
             try
             {
+                int receivePort = int.Parse(tbReceivePort.Text);
+                int sendPort = int.Parse(tbSendPort.Text);
                 Definitions.Instance.DcsReceiveIp = tbReceiveAddress.Text;
-                Definitions.Instance.DcsReceivePort = int.Parse(tbReceivePort.Text);
+                Definitions.Instance.DcsReceivePort = receivePort;
                 Definitions.Instance.DcsSendIp = tbSendAddress.Text;
-                Definitions.Instance.DcsSendPort = int.Parse(tbSendPort.Text);
+                Definitions.Instance.DcsSendPort = sendPort;
                 Definitions.Instance.DcsDocPath = tbDocPath.Text;
                 this.Close();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, ex.Message, Title);
+            }
         }
 
         /// <summary>
