@@ -52,15 +52,15 @@ namespace AaoDcsBridge.DcsDefs
 					// The text before the first ']' minus its first 8 characters becomes the
 					// object key. The body starts 3 characters after ']' and drops its last 2.
 					// Example: ']' at index 20 gives key chars 8-19, body from 23.
-					String manufacturer = tmpFile.Substring(0, idx);
-					manufacturer = manufacturer.Substring(8);
-					tmpFile = "{" + manufacturer + ":" + tmpFile.Substring(idx + 3, tmpFile.Length - idx - 3 - 2) + "}";
+					String aircraftKey = tmpFile.Substring(0, idx);
+					aircraftKey = aircraftKey.Substring(8);
+					tmpFile = "{" + aircraftKey + ":" + tmpFile.Substring(idx + 3, tmpFile.Length - idx - 3 - 2) + "}";
 					JObject parsed = JObject.Parse(tmpFile);
-					using (IEnumerator<JToken> manufacturers = parsed.Children().GetEnumerator())
+					using (IEnumerator<JToken> aircraftKeys = parsed.Children().GetEnumerator())
 					{
-						while (manufacturers.MoveNext())
+						while (aircraftKeys.MoveNext())
 						{
-							foreach (JObject aircraftConfig in ((JProperty)manufacturers.Current).Children())
+							foreach (JObject aircraftConfig in ((JProperty)aircraftKeys.Current).Children())
 							{
 								foreach (JProperty variables in aircraftConfig.Children())
 								{
@@ -74,9 +74,6 @@ namespace AaoDcsBridge.DcsDefs
 										{
 											foreach (JToken varDeats in oControl.Children())
 											{
-												String category1 = (string)varDeats["category"];
-												String control_type = (string)varDeats["control_type"];
-												String description = (string)varDeats["description"];
 												String vLabel = (string)varDeats["identifier"];
 
 												JArray inputs = (JArray)varDeats["inputs"];
@@ -95,16 +92,16 @@ namespace AaoDcsBridge.DcsDefs
 													if (dcsInput.iinterface != null &&
 														dcsInput.iinterface.Equals("set_state"))
 													{
-														if (!eventDefs.TryGetValue(aircraftName, out var category2))
+														if (!eventDefs.TryGetValue(aircraftName, out var categories))
 														{
-															category2 = new Dictionary<string, List<DcsInput>>();
-															eventDefs.Add(aircraftName, category2);
+															categories = new Dictionary<string, List<DcsInput>>();
+															eventDefs.Add(aircraftName, categories);
 														}
 
-														if (!category2.TryGetValue(category, out var vars))
+														if (!categories.TryGetValue(category, out var vars))
 														{
 															vars = new List<DcsInput>();
-															category2.Add(category, vars);
+															categories.Add(category, vars);
 														}
 
 														if (!vars.Contains(dcsInput))
@@ -122,28 +119,26 @@ namespace AaoDcsBridge.DcsDefs
 													String address_identifier;
 													String address_mask_identifier;
 													String address_mask_shift_identifier;
-													String description2;
+													String description;
 													UInt16 mask;
 													UInt16 maxValue;
 													UInt16 maxLength;
 													UInt16 shiftBy;
-													String suffix;
 													String type;
 
 													address = GetIntVal(oOutput, "address");
 													address_identifier = (string)oOutput["address_identifier"];
 													address_mask_identifier = (string)oOutput["address_mask_identifier"];
 													address_mask_shift_identifier = (string)oOutput["address_mask_shift_identifier"];
-													description2 = (string)oOutput["description"];
+													description = (string)oOutput["description"];
 													mask = GetIntVal(oOutput, "mask");
 													maxValue = GetIntVal(oOutput, "max_value");
 													maxLength = GetIntVal(oOutput, "max_length");
 													shiftBy = GetIntVal(oOutput, "shift_by");
-													suffix = (string)oOutput["suffix"];
 													type = (string)oOutput["type"];
 
 													DcsVariable dcsVariable = new DcsVariable();
-													dcsVariable.description = description2;
+													dcsVariable.description = description;
 													dcsVariable.maxValue = maxValue;
 													dcsVariable.varname = address_identifier;
 													// Name fallback order: address_identifier,
@@ -175,16 +170,16 @@ namespace AaoDcsBridge.DcsDefs
 													dcsVariable.address = address;
 													dcsVariable.mask = mask;
 													dcsVariable.shift = shiftBy;
-													if (!varDefs.TryGetValue(aircraftName, out var category2))
+													if (!varDefs.TryGetValue(aircraftName, out var categories))
 													{
-														category2 = new Dictionary<string, List<DcsVariable>>();
-														varDefs.Add(aircraftName, category2);
+														categories = new Dictionary<string, List<DcsVariable>>();
+														varDefs.Add(aircraftName, categories);
 													}
 
-													if (!category2.TryGetValue(category, out var vars))
+													if (!categories.TryGetValue(category, out var vars))
 													{
 														vars = new List<DcsVariable>();
-														category2.Add(category, vars);
+														categories.Add(category, vars);
 													}
 
 													if (!vars.Contains(dcsVariable))
@@ -261,13 +256,13 @@ namespace AaoDcsBridge.DcsDefs
 		/// </summary>
 		public static DcsVariable GetVariable(string varId)
 		{
-			foreach (string manufacturer in varDefs.Keys)
+			foreach (string aircraftName in varDefs.Keys)
 			{
-				Dictionary<string, List<DcsVariable>> map = varDefs[manufacturer];
+				Dictionary<string, List<DcsVariable>> map = varDefs[aircraftName];
 
-				foreach (string category2 in map.Keys)
+				foreach (string category in map.Keys)
 				{
-					List<DcsVariable> set = map[category2];
+					List<DcsVariable> set = map[category];
 
 					foreach (DcsVariable curVar in set)
 					{
