@@ -22,7 +22,7 @@ namespace AaoDcsBridge
     public partial class MainWindow : Window
     {
         /// <summary>
-        /// Filled by callers of the shared queue but never drained in the code shown here; only
+        /// Nothing in the program fills or drains this queue; only
         /// addvarqueue is consumed.
         /// </summary>
         public static ConcurrentQueue<SimVar> setqueue = new ConcurrentQueue<SimVar>();
@@ -280,14 +280,14 @@ namespace AaoDcsBridge
                         SimStringVar simVar = new SimStringVar();
                         // String variables use the "(L:name, String)" form; numeric ones use
                         // "(L:name)".
-                        simVar.@var = "(L:" + dcsVar.varname + ", String)";
+                        simVar.var = "(L:" + dcsVar.varname + ", String)";
                         simVar.value = dcsVar.StringValue;
                         apiComm.setstringvars.Add(simVar);
                     }
                     else
                     {
                         SimVar simVar = new SimVar();
-                        simVar.@var = "(L:" + dcsVar.varname + ")";
+                        simVar.var = "(L:" + dcsVar.varname + ")";
                         simVar.value = dcsVar.IntValue;
                         apiComm.setvars.Add(simVar);
                     }
@@ -301,14 +301,14 @@ namespace AaoDcsBridge
                         if (dcsVar.isString)
                         {
                             SimStringVar simVar = new SimStringVar();
-                            simVar.@var = "(L:" + dcsVar.varname + ", String)";
+                            simVar.var = "(L:" + dcsVar.varname + ", String)";
                             simVar.value = dcsVar.StringValue;
                             apiComm.setstringvars.Add(simVar);
                         }
                         else
                         {
                             SimVar simVar = new SimVar();
-                            simVar.@var = "(L:" + dcsVar.varname + ")";
+                            simVar.var = "(L:" + dcsVar.varname + ")";
                             simVar.value = dcsVar.IntValue;
                             apiComm.setvars.Add(simVar);
                         }
@@ -357,7 +357,7 @@ namespace AaoDcsBridge
                             if (cmdp!= null && cmdp.Length>2)
                             {
                                 string[] cmdf = cmdp.Split(new char[] { ';' });
-                                string sendCommand = cmdf[0].Substring(2, cmdf[0].Length - 2) + " " + Convert.ToInt16((double.Parse(cmdf[1], CultureInfo.InvariantCulture)));
+                                string sendCommand = cmdf[0].Substring(2, cmdf[0].Length - 2) + " " + Convert.ToInt16(double.Parse(cmdf[1], CultureInfo.InvariantCulture));
 
                                 profile.logIt("Sending " + sendCommand);
                                 if (myClient != null)

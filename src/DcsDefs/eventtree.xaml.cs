@@ -57,19 +57,19 @@ namespace AaoDcsBridge.DcsDefs
 
 			this.tvEvents.Items.Clear();
 
-			foreach (String manufacturer in DcsVarDefinitions.eventDefs.Keys)
+			foreach (String aircraftName in DcsVarDefinitions.eventDefs.Keys)
 			{
-				if (filterIds == null || filterIds.Count == 0 || filterIds.Contains(manufacturer))
+				if (filterIds == null || filterIds.Count == 0 || filterIds.Contains(aircraftName))
 				{
 					TreeViewItem tvi0 = new TreeViewItem();
-					tvi0.Header = manufacturer;
+					tvi0.Header = aircraftName;
 
-					foreach (String section in DcsVarDefinitions.eventDefs[manufacturer].Keys)
+					foreach (String section in DcsVarDefinitions.eventDefs[aircraftName].Keys)
 					{
 						TreeViewItem tvi1 = new TreeViewItem();
 						tvi1.Header = section;
 
-						foreach (DcsInput input in DcsVarDefinitions.eventDefs[manufacturer][section])
+						foreach (DcsInput input in DcsVarDefinitions.eventDefs[aircraftName][section])
 						{
 							TreeViewItem tvi2 = new TreeViewItem();
 							tvi2.Header = input.ToString();
