@@ -32,7 +32,6 @@ namespace AaoDcsBridge.DcsDefs {
                 return dcsDataArea;
             }
             else { 
-                dcsDataArea = new DcsDataArea();
                 return null; 
             }
         }

@@ -13,7 +13,7 @@ namespace AaoDcsBridge.JSON
         public int length()
         {
             // Throws if either var or value is null.
-            return var.Length + value.ToString().Length + 24;
+            return var.Length + value.Length + 24;
         }
 
         public bool Equals(SimStringVar other)

@@ -73,8 +73,8 @@ namespace AaoDcsBridge.Network
 
 			try
 			{
-				UdpClient c = ((UdpState)(ar.AsyncState)).u;
-				IPEndPoint e = ((UdpState)(ar.AsyncState)).e;
+				UdpClient c = ((UdpState)ar.AsyncState).u;
+				IPEndPoint e = ((UdpState)ar.AsyncState).e;
 				try
 				{
 					Byte[] data = c.EndReceive(ar, ref e);
@@ -106,7 +106,7 @@ namespace AaoDcsBridge.Network
 
 					// Re-arms only after a packet was read. Any exception above skips this, and
 					// nothing more is received.
-					c.BeginReceive(new AsyncCallback(ReceiveData), (UdpState)(ar.AsyncState));
+					c.BeginReceive(new AsyncCallback(ReceiveData), ar.AsyncState);
 				}
 				catch
 				{
