@@ -22,8 +22,7 @@ namespace AaoDcsBridge
     public partial class MainWindow : Window
     {
         /// <summary>
-        /// Nothing in the program fills or drains this queue; only
-        /// addvarqueue is consumed.
+        /// Nothing in the program fills or drains this queue; only addvarqueue is consumed.
         /// </summary>
         public static ConcurrentQueue<SimVar> setqueue = new ConcurrentQueue<SimVar>();
         /// <summary>
